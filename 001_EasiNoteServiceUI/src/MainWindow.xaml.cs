@@ -1,0 +1,121 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography;
+using System.Windows;
+using System.Windows.Controls;
+using Velsatec.Application.Service.Common;
+
+namespace EasiNote.Service.UI
+{
+    public partial class MainWindow : Window
+    {
+        private Client _tcpClient;
+        /// <summary>
+        /// While this stays false, the install and uninstall scripts are never run and the handlers
+        /// below are never attached.
+        /// </summary>
+        private bool isPipleTest = false;
+        public MainWindow()
+        {
+            InitializeComponent();
+            _tcpClient = new Velsatec.Application.Service.Common.Client();
+            if (isPipleTest)
+            {
+                this.Loaded += (s, e) =>
+                {
+                    string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Install.bat");
+                    var process = new Process { StartInfo = { UseShellExecute = false, FileName = path, CreateNoWindow = true } };
+                    process.Start();
+                };
+
+                // The window only finishes closing after the uninstall script exits. The install
+                // script on load is not waited for.
+                this.Closing += (s, e) =>
+                {
+                    string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Uninstall.bat");
+                    var process = new Process { StartInfo = { UseShellExecute = false, FileName = path, CreateNoWindow = true } };
+                    process.Start();
+                    process.WaitForExit();
+                };
+            }
+        }
+
+        private void ConnectButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            AppUpdateProcedure.GetUpdateInfo(new EasiSignParam());
+        }
+
+
+        private void SendButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            _tcpClient = new Velsatec.Application.Service.Common.Client();
+            _tcpClient.ConnectServer();
+            _tcpClient.Start();
+            _tcpClient.MessageReceived += PipeServer_MessageReceived;
+            var machine = new ComMessage
+            {
+                AppName = SupportSoftware.VelsatecService,
+                MessageType = MessageType.Update,
+            };
+
+            _tcpClient?.SendMessage(JsonResolver.ToJsonString(machine));
+            _tcpClient.Dispose();
+        }
+
+        private void PipeServer_MessageReceived(string msg)
+        {
+            {
+                try
+                {
+                    var machine = JsonResolver.ToObject<ComMessage>(msg);
+                    // Only progress for "Lychee" is shown, and messages for any other application
+                    // are dropped.
+                    if (machine.AppName != "Lychee")
+                    {
+                        return;
+                    }
+                    if (machine.EventArgs.Result == UpdateResult.GRAY_COUNTINUE_UPDATE)
+                    {
+                        // Controls may only be changed on the UI thread, so both updates are
+                        // queued through the dispatcher.
+                        System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            // Progress is scaled to the bar's 0–100 range. For example, 0.42
+                            // becomes 42.
+                            MyProgressBar.Value = machine.EventArgs.Progress * 100;
+                        }));
+                        System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            MyTextBlock.Text = (machine.EventArgs.Progress * 100).ToString();
+                        }));
+
+
+                    }
+                }
+                catch (Exception)
+                {
+                    // A message that fails to parse or lacks EventArgs is ignored silently, and
+                    // the display keeps its last value.
+                    return;
+                }
+            }
+        }
+
+        private void UpdateService_OnClick(object sender, RoutedEventArgs e)
+        {
+            _tcpClient = new Velsatec.Application.Service.Common.Client();
+            _tcpClient.ConnectServer();
+            _tcpClient.Start();
+            _tcpClient.MessageReceived += PipeServer_MessageReceived;
+            var machine = new ComMessage
+            {
+                AppName = SupportSoftware.VelsatecService,
+                MessageType = MessageType.Update,
+            };
+
+            _tcpClient?.SendMessage(JsonResolver.ToJsonString(machine));
+            _tcpClient.Dispose();
+        }
+    }
+}

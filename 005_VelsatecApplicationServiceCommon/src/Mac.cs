@@ -1,0 +1,25 @@
+using System.Management;
+
+namespace Velsatec.Application.Service.Common
+{
+    public static class Mac
+    {
+        public static string GetMac()
+        {
+            string macAddress = null;
+            var managerClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
+            var mc = managerClass.GetInstances();
+            foreach (var o in mc)
+            {
+                var mo = (ManagementObject)o;
+                if ((bool)mo["IPEnabled"])
+                {
+                    macAddress = mo["MacAddress"].ToString().ToUpper();
+                    break;
+                }
+                mo.Dispose();
+            }
+            return macAddress;
+        }
+    }
+}
