@@ -101,7 +101,7 @@ namespace Velsatec.Application.Service.Common
                     if (_prepareUpdateInfo.Delta)
                     {
                         _totalProgress = 2;
-                        ChangeUpdateFilesExtension(_param);
+                        ChangeUpdateFilesExtension(_param.AppParam.ExeFolderPath);
                         ModifyRegistry(_param, _prepareUpdateInfo.TargetVersionCode);
                         DelPrepareUpdateInfo(_param);
                         OnUpdateComplete(new UpdateEventArgs(UpdateResult.DeltaSuccess));
@@ -646,10 +646,10 @@ namespace Velsatec.Application.Service.Common
         /// <summary>
         /// 改变文件后缀
         /// </summary>
-        /// <param name="param">参数</param>
-        private static void ChangeUpdateFilesExtension(IParam param)
+        /// <param name="dir">升级目录</param>
+        private static void ChangeUpdateFilesExtension(string dir)
         {
-            var d = new DirectoryInfo(param.AppParam.ExeFolderPath);
+            var d = new DirectoryInfo(dir);
 
             //改变文件后缀
             var files = d.GetFiles("*" + NewTempFileExtension); //过滤后缀为NewTempFileExtension的文件
@@ -679,7 +679,7 @@ namespace Velsatec.Application.Service.Common
             var dirs = d.GetDirectories();
             foreach (var t in dirs)
             {
-                DelTempFlies(t.FullName);
+                ChangeUpdateFilesExtension(t.FullName);
             }
         }
     }

@@ -42,7 +42,7 @@ namespace Velsatec.Application.Service.Common
                             continue;
                         }
                         //如果文件的目录不存在，则先创建目录
-                        string strPath = strFileName.Substring(0, strFileName.LastIndexOf("\\",StringComparison.Ordinal));
+                        string strPath = Path.GetDirectoryName(strFileName);
                         if (!Directory.Exists(strPath))
                         {
                             Directory.CreateDirectory(strPath);
