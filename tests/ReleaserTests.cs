@@ -1,0 +1,79 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the built uploader as its caller does, against the Lychee server stand-in on the port
+    /// its App.config names.
+    /// </summary>
+    public class ReleaserTests
+    {
+        private static readonly string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
+        private static readonly string Releaser = Path.GetFullPath(Path.Combine(BaseDirectory, "..", "..", "..", "..",
+            "002_LycheeReleaser", "bin", Path.GetFileName(Path.GetDirectoryName(BaseDirectory)), "net48", "LycheeReleaser.exe"));
+        private static readonly string Storage = Path.Combine(TestEnvironment.Root, "storage");
+
+        static ReleaserTests()
+        {
+            var start = new Uri(ConfigurationManager.OpenExeConfiguration(Releaser).AppSettings.Settings["QiniuStart"].Value);
+            new Thread(() => LycheeServer.Program.Main(new[] { start.Port.ToString(), "secret", "token", Storage })) { IsBackground = true }.Start();
+            Thread.Sleep(500);
+        }
+
+        [Fact]
+        public void TwoPagesAreUploadedAndTheDocumentCompleted()
+        {
+            var doc = Guid.NewGuid().ToString("N");
+            var output = Run(Job(doc, "secret"));
+
+            Assert.Equal("success", output);
+            Assert.Equal("first page", File.ReadAllText(Path.Combine(Storage, doc + "-1.png")));
+            Assert.Equal("second page", File.ReadAllText(Path.Combine(Storage, doc + "-2.png")));
+            Assert.Equal("completed", File.ReadAllText(Path.Combine(Storage, "documents", doc)));
+        }
+
+        [Fact]
+        public void WrongKeyPrintsErrorAndNoArgumentPrintsNothing()
+        {
+            var doc = Guid.NewGuid().ToString("N");
+
+            Assert.Contains("error", Run(Job(doc, "wrong")));
+            Assert.False(File.Exists(Path.Combine(Storage, "documents", doc)));
+            Assert.False(File.Exists(Path.Combine(Storage, doc + "-1.png")));
+            Assert.Equal("", Run(""));
+        }
+
+        private static string Job(string doc, string key)
+        {
+            var folder = Path.Combine(TestEnvironment.Root, doc);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "1.png"), "first page");
+            File.WriteAllText(Path.Combine(folder, "2.png"), "second page");
+            var job = Path.Combine(folder, "job.json");
+            File.WriteAllText(job, "{\"Files\":[" + Quote(Path.Combine(folder, "1.png")) + "," + Quote(Path.Combine(folder, "2.png")) + "]," +
+                "\"User\":{\"Id\":\"u1\",\"Key\":\"" + key + "\",\"DocID\":\"" + doc + "\"}," +
+                "\"Content\":{\"Pages\":[{\"Name\":\"" + doc + "-1.png\"},{\"Name\":\"" + doc + "-2.png\"}],\"Token\":\"token\",\"AppID\":\"lychee\"}}");
+            return job;
+        }
+
+        private static string Quote(string path)
+        {
+            return "\"" + path.Replace("\\", "\\\\") + "\"";
+        }
+
+        private static string Run(string job)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("mono", Releaser + " " + job) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+    }
+}
