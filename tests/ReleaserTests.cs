@@ -1,8 +1,9 @@
 using System;
-using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using Xunit;
 
 namespace Tests
@@ -20,7 +21,7 @@ namespace Tests
 
         static ReleaserTests()
         {
-            var start = new Uri(ConfigurationManager.OpenExeConfiguration(Releaser).AppSettings.Settings["QiniuStart"].Value);
+            var start = new Uri(XDocument.Load(Releaser + ".config").Descendants("add").Single(add => (string)add.Attribute("key") == "QiniuStart").Attribute("value").Value);
             new Thread(() => LycheeServer.Program.Main(new[] { start.Port.ToString(), "secret", "token", Storage })) { IsBackground = true }.Start();
             Thread.Sleep(500);
         }

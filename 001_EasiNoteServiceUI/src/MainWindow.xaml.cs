@@ -56,7 +56,7 @@ namespace EasiNote.Service.UI
             var machine = new ComMessage
             {
                 AppName = SupportSoftware.VelsatecService,
-                MessageType = MessageType.Update,
+                MessageType = MessageType.SoftwareUpdate,
             };
 
             _tcpClient?.SendMessage(JsonResolver.ToJsonString(machine));
@@ -75,7 +75,7 @@ namespace EasiNote.Service.UI
                     {
                         return;
                     }
-                    if (machine.EventArgs.Result == UpdateResult.GRAY_COUNTINUE_UPDATE)
+                    if (machine.EventArgs.Result == UpdateResult.ProcedureProgress)
                     {
                         // Controls may only be changed on the UI thread, so both updates are
                         // queued through the dispatcher.
@@ -111,7 +111,7 @@ namespace EasiNote.Service.UI
             var machine = new ComMessage
             {
                 AppName = SupportSoftware.VelsatecService,
-                MessageType = MessageType.Update,
+                MessageType = MessageType.SoftwareUpdate,
             };
 
             _tcpClient?.SendMessage(JsonResolver.ToJsonString(machine));

@@ -18,7 +18,7 @@ namespace Lychee.Update
            {
                _sendMessageToService = new SendMessageToService("LycheeShare");
                _sendMessageToService.MessageReceived += _tcpClient_MessageReceived;
-               _sendMessageToService.Send(MessageType.Prepare);//立即提示更新
+               _sendMessageToService.Send(MessageType.VersionInfoRequest);//立即提示更新
            });
         }
         private static void _tcpClient_MessageReceived(string msg)
@@ -32,7 +32,7 @@ namespace Lychee.Update
                     return;
                 }
                 // 如果在准备更新之后，直接开始弹出更新窗口
-                if (mes.EventArgs.Result == UpdateResult.OnProgress)
+                if (mes.EventArgs.Result == UpdateResult.UpdateInfo)
                 {
                     // The preparation status arrives serialized in the Exception field, not in
                     // Result.

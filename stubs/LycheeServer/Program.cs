@@ -5,10 +5,11 @@
 // POST /upload (multipart form token, key, appId, file) checks the token and stores the file as
 // <storage>/<key>. Answers are {"code":0,"msg":"ok"}, or an HTTP error with a non-zero code.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
-using System.Web;
 
 namespace LycheeServer
 {
@@ -20,11 +21,8 @@ namespace LycheeServer
         public static void Main(string[] args)
         {
             var prefix = "http://localhost:" + args[0] + "/";
-            var userKey = args[1];
-            var token = args[2];
             var storage = Path.GetFullPath(args[3]);
-            var documents = Path.Combine(storage, "documents");
-            Directory.CreateDirectory(documents);
+            Directory.CreateDirectory(Path.Combine(storage, "documents"));
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();
@@ -32,74 +30,81 @@ namespace LycheeServer
             while (true)
             {
                 var context = listener.GetContext();
-                string body;
-                using (var reader = new StreamReader(context.Request.InputStream, Bytes))
-                    body = reader.ReadToEnd();
-                var path = context.Request.Url.AbsolutePath;
-                int code;
-                string msg;
-                if (path == "/upload")
+                string answer;
+                try
                 {
-                    var form = Multipart(body, context.Request.ContentType);
-                    var key = Field(form, "key");
-                    if (Field(form, "token") != token)
-                    {
-                        code = 401;
-                        msg = "wrong token";
-                    }
-                    else if (key == null || key.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || key == ".." || Field(form, "file") == null)
-                    {
-                        code = 400;
-                        msg = "bad upload";
-                    }
-                    else
-                    {
-                        File.WriteAllBytes(Path.Combine(storage, key), Bytes.GetBytes(Field(form, "file")));
-                        code = 0;
-                        msg = "ok";
-                    }
+                    string body;
+                    using (var reader = new StreamReader(context.Request.InputStream, Bytes))
+                        body = reader.ReadToEnd();
+                    answer = context.Request.Url.AbsolutePath == "/upload"
+                        ? Upload(Multipart(body, context.Request.ContentType), args[2], storage)
+                        : Document(context.Request.Url.AbsolutePath, Form(body), args[1], Path.Combine(storage, "documents"));
                 }
-                else
+                catch (Exception e)
                 {
-                    var form = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(Bytes.GetBytes(body)));
-                    var pid = form["pid"] ?? "";
-                    var document = Path.Combine(documents, pid);
-                    if (form["key"] != userKey)
-                    {
-                        code = 403;
-                        msg = "wrong key";
-                    }
-                    else if (pid.Length == 0 || pid.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || pid == "..")
-                    {
-                        code = 400;
-                        msg = "bad document";
-                    }
-                    else if (path == "/start")
-                    {
-                        File.WriteAllText(document, "started");
-                        code = 0;
-                        msg = "ok";
-                    }
-                    else if (path == "/complete" && File.Exists(document))
-                    {
-                        File.WriteAllText(document, "completed");
-                        code = 0;
-                        msg = "ok";
-                    }
-                    else
-                    {
-                        code = path == "/complete" ? 409 : 404;
-                        msg = path == "/complete" ? "not started" : "not found";
-                    }
+                    answer = "500 " + e.Message;
                 }
 
-                Console.WriteLine(path + ": " + code + " " + msg);
-                var answer = Encoding.UTF8.GetBytes("{\"code\":" + code + ",\"msg\":\"" + msg + "\"}");
+                Console.WriteLine(context.Request.Url.AbsolutePath + ": " + answer);
+                var code = int.Parse(answer.Substring(0, answer.IndexOf(' ')));
+                var json = Encoding.UTF8.GetBytes("{\"code\":" + code + ",\"msg\":\"" + answer.Substring(answer.IndexOf(' ') + 1).Replace("\"", "'") + "\"}");
                 context.Response.StatusCode = code == 0 ? 200 : code;
                 context.Response.ContentType = "application/json; charset=utf-8";
-                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.OutputStream.Write(json, 0, json.Length);
                 context.Response.Close();
             }
+        }
+
+        private static string Upload(string[] form, string token, string storage)
+        {
+            var key = Field(form, "key");
+            var file = Field(form, "file");
+            if (Field(form, "token") != token)
+                return "401 wrong token";
+            if (!IsName(key) || file == null)
+                return "400 bad upload";
+            File.WriteAllBytes(Path.Combine(storage, key), Bytes.GetBytes(file));
+            return "0 ok";
+        }
+
+        private static string Document(string path, Dictionary<string, string> form, string userKey, string documents)
+        {
+            string key, pid;
+            form.TryGetValue("pid", out pid);
+            if (!form.TryGetValue("key", out key) || key != userKey)
+                return "403 wrong key";
+            if (!IsName(pid))
+                return "400 bad document";
+            var document = Path.Combine(documents, pid);
+            if (path == "/start")
+            {
+                File.WriteAllText(document, "started");
+                return "0 ok";
+            }
+            if (path != "/complete")
+                return "404 not found";
+            if (!File.Exists(document))
+                return "409 not started";
+            File.WriteAllText(document, "completed");
+            return "0 ok";
+        }
+
+        private static bool IsName(string name)
+        {
+            return !string.IsNullOrEmpty(name) && name != "." && name != ".." && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
+        }
+
+        private static Dictionary<string, string> Form(string body)
+        {
+            var form = new Dictionary<string, string>();
+            foreach (var pair in Encoding.UTF8.GetString(Bytes.GetBytes(body)).Split('&').Select(p => p.Split(new[] { '=' }, 2)))
+                form[Decode(pair[0])] = pair.Length > 1 ? Decode(pair[1]) : "";
+            return form;
+        }
+
+        private static string Decode(string text)
+        {
+            return Uri.UnescapeDataString(text.Replace('+', ' '));
         }
 
         /// <summary>Splits a multipart/form-data body into its parts, each "headers\r\n\r\ncontent".</summary>

@@ -1,0 +1,3 @@
+@echo off
+sc stop VelsatecApplicationService
+sc delete VelsatecApplicationService
