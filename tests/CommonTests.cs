@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -215,8 +216,7 @@ namespace Tests
             var local = Path.Combine(Root, Guid.NewGuid().ToString("N"));
             File.WriteAllBytes(local, bytes.Take(1234).ToArray());
 
-            var uri = ConfigurationUri() + "/files/EasiSign/big.bin";
-            Assert.True(HttpWebRequestTool.Download(uri, local));
+            Assert.True(HttpWebRequestTool.Download(ConfigurationManager.AppSettings["ServerUri"] + "/files/EasiSign/big.bin", local));
 
             Assert.Equal(bytes, File.ReadAllBytes(local));
             Assert.Equal(package.MD5(), local.MD5());
@@ -231,11 +231,6 @@ namespace Tests
 
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", file.MD5());
             Assert.Matches(new Regex("^([0-9A-F]{2}:){5}[0-9A-F]{2}$"), Mac.GetMac());
-        }
-
-        private static string ConfigurationUri()
-        {
-            return System.Configuration.ConfigurationManager.AppSettings["ServerUri"];
         }
     }
 }

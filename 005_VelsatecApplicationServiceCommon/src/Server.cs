@@ -86,7 +86,8 @@ namespace Velsatec.Application.Service.Common
         internal static void WriteLine(TcpClient client, string message)
         {
             var bytes = new UTF8Encoding(false).GetBytes(message + "\n");
-            client.GetStream().Write(bytes, 0, bytes.Length);
+            //进度与结果可能来自不同线程，一行须完整写出
+            lock (client) client.GetStream().Write(bytes, 0, bytes.Length);
         }
 
         public void SendMessage(string message)
