@@ -188,7 +188,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CopyDirectoryKeepsExistingFilesAndComparesSize()
+        public void CopyDirectoryReplacesExistingFilesAndComparesSize()
         {
             var source = Path.Combine(Root, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(source, "sub"));
@@ -201,10 +201,10 @@ namespace Tests
             source.CopyDirectoryTo(target);
 
             Assert.Equal("bb", File.ReadAllText(Path.Combine(target, "sub", "b.txt")));
-            Assert.Equal("x", File.ReadAllText(Path.Combine(target, "a.txt")));
-            Assert.False(FileOperation.CompareTwoFilesOrDirectoriesSize(source, target));
-            File.WriteAllText(Path.Combine(target, "a.txt"), "zzz");
+            Assert.Equal("aaa", File.ReadAllText(Path.Combine(target, "a.txt")));
             Assert.True(FileOperation.CompareTwoFilesOrDirectoriesSize(source, target));
+            File.WriteAllText(Path.Combine(target, "a.txt"), "x");
+            Assert.False(FileOperation.CompareTwoFilesOrDirectoriesSize(source, target));
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WrongKeyPrintsErrorAndNoArgumentPrintsNothing()
+        public void WrongKeyOrRefusedCompletionPrintsErrorAndNoArgumentPrintsNothing()
         {
             var doc = Guid.NewGuid().ToString("N");
 
@@ -47,6 +47,19 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(Storage, "documents", doc)));
             Assert.False(File.Exists(Path.Combine(Storage, doc + "-1.png")));
             Assert.Equal("", Run(""));
+
+            // A copy of the uploader whose QiniuComplete names a path the server refuses.
+            var refusing = Path.Combine(TestEnvironment.Root, "refusing-" + doc);
+            Directory.CreateDirectory(refusing);
+            foreach (var file in Directory.GetFiles(Path.GetDirectoryName(Releaser)))
+                File.Copy(file, Path.Combine(refusing, Path.GetFileName(file)));
+            var config = Path.Combine(refusing, Path.GetFileName(Releaser) + ".config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("/complete\"", "/completed\""));
+
+            var output = Run(Job(doc, "secret"), Path.Combine(refusing, Path.GetFileName(Releaser)));
+            Assert.Contains("error", output);
+            Assert.DoesNotContain("success", output);
+            Assert.Equal("started", File.ReadAllText(Path.Combine(Storage, "documents", doc)));
         }
 
         private static string Job(string doc, string key)
@@ -67,9 +80,9 @@ namespace Tests
             return "\"" + path.Replace("\\", "\\\\") + "\"";
         }
 
-        private static string Run(string job)
+        private static string Run(string job, string releaser = null)
         {
-            using (var process = Process.Start(new ProcessStartInfo("mono", Releaser + " " + job) { UseShellExecute = false, RedirectStandardOutput = true }))
+            using (var process = Process.Start(new ProcessStartInfo("mono", (releaser ?? Releaser) + " " + job) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 var output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();

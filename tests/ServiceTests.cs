@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using Velsatec.Application.Service;
 using Velsatec.Application.Service.Common;
@@ -7,14 +10,40 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Starts the service through its own OnStart and talks to it as the apps do, over localhost.
+    /// Starts the service through its own OnStart for each test, talks to it as the apps do, over
+    /// localhost, and stops it through OnStop.
     /// </summary>
-    public class ServiceTests
+    public class ServiceTests : IDisposable
     {
-        static ServiceTests()
+        private readonly VelsatecApplicationService _service = new VelsatecApplicationService();
+
+        public ServiceTests()
         {
-            var service = new VelsatecApplicationService();
-            service.GetType().GetMethod("OnStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { new string[0] });
+            Call("OnStart", new object[] { new string[0] });
+        }
+
+        public void Dispose()
+        {
+            Call("OnStop");
+        }
+
+        private void Call(string method, params object[] args)
+        {
+            _service.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_service, args);
+        }
+
+        [Fact]
+        public void StopClosesTheLinkAndThePort()
+        {
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, Server.Port);
+                Call("OnStop");
+
+                client.GetStream().ReadTimeout = 10000;
+                Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
+                Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, Server.Port));
+            }
         }
 
         [Fact]

@@ -25,8 +25,10 @@ namespace EasiNote.Service.UI
                 this.Loaded += (s, e) =>
                 {
                     string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Install.bat");
-                    var process = new Process { StartInfo = { UseShellExecute = false, FileName = path, CreateNoWindow = true } };
-                    process.Start();
+                    using (var process = new Process { StartInfo = { UseShellExecute = false, FileName = path, CreateNoWindow = true } })
+                    {
+                        process.Start();
+                    }
                 };
 
                 // The window only finishes closing after the uninstall script exits. The install
@@ -34,9 +36,11 @@ namespace EasiNote.Service.UI
                 this.Closing += (s, e) =>
                 {
                     string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Uninstall.bat");
-                    var process = new Process { StartInfo = { UseShellExecute = false, FileName = path, CreateNoWindow = true } };
-                    process.Start();
-                    process.WaitForExit();
+                    using (var process = new Process { StartInfo = { UseShellExecute = false, FileName = path, CreateNoWindow = true } })
+                    {
+                        process.Start();
+                        process.WaitForExit();
+                    }
                 };
             }
         }
@@ -49,6 +53,9 @@ namespace EasiNote.Service.UI
 
         private void SendButton_OnClick(object sender, RoutedEventArgs e)
         {
+            // The previous link is closed here, not right after sending, so that the replies to
+            // a request still reach the handler.
+            _tcpClient?.Dispose();
             _tcpClient = new Velsatec.Application.Service.Common.Client();
             _tcpClient.ConnectServer();
             _tcpClient.Start();
@@ -60,7 +67,6 @@ namespace EasiNote.Service.UI
             };
 
             _tcpClient?.SendMessage(JsonResolver.ToJsonString(machine));
-            _tcpClient.Dispose();
         }
 
         private void PipeServer_MessageReceived(string msg)
@@ -104,6 +110,7 @@ namespace EasiNote.Service.UI
 
         private void UpdateService_OnClick(object sender, RoutedEventArgs e)
         {
+            _tcpClient?.Dispose();
             _tcpClient = new Velsatec.Application.Service.Common.Client();
             _tcpClient.ConnectServer();
             _tcpClient.Start();
@@ -115,7 +122,6 @@ namespace EasiNote.Service.UI
             };
 
             _tcpClient?.SendMessage(JsonResolver.ToJsonString(machine));
-            _tcpClient.Dispose();
         }
     }
 }

@@ -98,9 +98,12 @@ namespace Lychee.Releaser
                     return;
                 }
 
-                // The result of the completion post is ignored, so "success" is printed even if
-                // all three attempts fail.
-                PostCommand(Server.QiniuComplete, nvc);
+                // "success" is printed only when the server took the completion.
+                if (!PostCommand(Server.QiniuComplete, nvc))
+                {
+                    Console.Write("error");
+                    return;
+                }
 
                 Console.Write("success");
             }
@@ -148,9 +151,8 @@ namespace Lychee.Releaser
                 foreach (var file in param.Files)
                 {
                     var sourceFile = new FileInfo(file);
-                    // Only the file name is kept, so two sources with the same name in different
-                    // folders overwrite each other here and both entries point to the last copy.
-                    var targetName = Path.Combine(dir, sourceFile.Name);
+                    // The index keeps two sources with the same name in different folders apart.
+                    var targetName = Path.Combine(dir, results.Count + "-" + sourceFile.Name);
                     File.Copy(sourceFile.FullName, targetName, true);
                     results.Add(targetName);
                 }

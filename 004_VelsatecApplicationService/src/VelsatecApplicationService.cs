@@ -40,7 +40,7 @@ namespace Velsatec.Application.Service
 
         protected override void OnStop()
         {
-            
+            _tcpServer.Stop();
         }
 
         /// <summary>

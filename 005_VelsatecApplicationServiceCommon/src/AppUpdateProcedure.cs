@@ -181,7 +181,7 @@ namespace Velsatec.Application.Service.Common
             try
             {
                 if (!Network.IsNetworkConnect || _isPerpareUpdate || IsAppUpdating ||
-                    !NeedUpdate(param))
+                    IsUpdating.IsServiceUpdating || !NeedUpdate(param))
                     return;
 
                 if (!_updateInfo.IsSilentDownload)

@@ -6,7 +6,7 @@ namespace Velsatec.Application.Service.Common
     {
         public static void StartProcessAndBypassUAC(string path)
         {
-            Process.Start(new ProcessStartInfo(path) { UseShellExecute = false });
+            Process.Start(new ProcessStartInfo(path) { UseShellExecute = false })?.Dispose();
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Velsatec.Application.Service.Common
             {
                 var request = (HttpWebRequest)WebRequest.Create(downloadUrl);
                 if (startPostion > 0)
-                    request.AddRange((int) startPostion);
+                    request.AddRange(startPostion);
 
                 request.Timeout = 30000;
                 request.ReadWriteTimeout = 50000;

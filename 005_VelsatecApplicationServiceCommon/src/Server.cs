@@ -31,11 +31,32 @@ namespace Velsatec.Application.Service.Common
 
         private void Accept()
         {
-            while (true)
+            try
             {
-                var client = _listener.AcceptTcpClient();
-                lock (_clients) _clients.Add(client);
-                new Thread(() => Read(client)) { IsBackground = true }.Start();
+                while (true)
+                {
+                    var client = _listener.AcceptTcpClient();
+                    lock (_clients) _clients.Add(client);
+                    new Thread(() => Read(client)) { IsBackground = true }.Start();
+                }
+            }
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
+                //已停止监听
+            }
+        }
+
+        /// <summary>
+        /// 停止监听并关闭所有连接
+        /// </summary>
+        public void Stop()
+        {
+            _listener.Stop();
+            List<TcpClient> clients;
+            lock (_clients) clients = _clients.ToList();
+            foreach (var client in clients)
+            {
+                client.Close();
             }
         }
 

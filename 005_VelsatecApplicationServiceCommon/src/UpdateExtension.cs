@@ -98,12 +98,8 @@ namespace Velsatec.Application.Service.Common
             foreach (var file in files)
             {
                 string temppath = Path.Combine(destDirName, file.Name);
-                // Existing files at the destination are never replaced; only missing ones are
-                // copied, so the overwrite flag below has no effect here.
-                if (!File.Exists(temppath))
-                {
-                    file.CopyTo(temppath, true);                   
-                }                
+                // Existing files at the destination are replaced.
+                file.CopyTo(temppath, true);
             }
 
             // Copy the subdirectories and their contents to the new location.
@@ -125,9 +121,9 @@ namespace Velsatec.Application.Service.Common
             if (!File.Exists(fileName))
                 throw new FileNotFoundException(fileName);
 
-            // FileMode.Open with default sharing can fail if another process holds the file open
-            // for writing.
-            using (var fileStream = new FileStream(fileName, FileMode.Open))
+            // Opened for reading only, so a read-only file hashes too; this can still fail if
+            // another process holds the file open for writing.
+            using (var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 var md5 = new MD5CryptoServiceProvider();
                 var retVal = md5.ComputeHash(fileStream);

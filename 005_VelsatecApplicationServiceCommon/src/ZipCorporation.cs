@@ -48,24 +48,25 @@ namespace Velsatec.Application.Service.Common
                             Directory.CreateDirectory(strPath);
                         }
                         //创建文件目标
-                        FileStream fileWriter = new FileStream(strFileName, FileMode.Create,FileAccess.Write,FileShare.ReadWrite);
-                        int size = 2048;
-                        byte[] data = new byte[size];
-                        while (true)
+                        using (FileStream fileWriter = new FileStream(strFileName, FileMode.Create,FileAccess.Write,FileShare.ReadWrite))
                         {
-                            // Read returns 0 at the end of the current entry, not of the whole
-                            // archive, which ends this file's copy loop.
-                            size = zipStream.Read(data, 0, data.Length);
-                            if (size > 0)
+                            int size = 2048;
+                            byte[] data = new byte[size];
+                            while (true)
                             {
-                                fileWriter.Write(data, 0, size);
-                            }
-                            else
-                            {
-                                break;
+                                // Read returns 0 at the end of the current entry, not of the whole
+                                // archive, which ends this file's copy loop.
+                                size = zipStream.Read(data, 0, data.Length);
+                                if (size > 0)
+                                {
+                                    fileWriter.Write(data, 0, size);
+                                }
+                                else
+                                {
+                                    break;
+                                }
                             }
                         }
-                        fileWriter.Close();
                     }
                 }
             }

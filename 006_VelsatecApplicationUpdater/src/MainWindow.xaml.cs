@@ -20,8 +20,8 @@ namespace Velsatec.Application.Updater
         }
 
         /// <summary>
-        /// Any failure, including a missing script or the timeout, is swallowed and the window
-        /// still closes. Later steps are then skipped.
+        /// Any failure, including a missing script or the timeout, is logged and the window still
+        /// closes. Later steps are then skipped.
         /// </summary>
         private void MainWindow_Loaded (object sender, RoutedEventArgs e)
         {
@@ -49,9 +49,9 @@ namespace Velsatec.Application.Updater
                 File.Delete(param.StartupArgsTxtFilePath);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // ignored
+                Log.Write(ex.ToString());
             }
             finally
             {
@@ -61,7 +61,7 @@ namespace Velsatec.Application.Updater
 
         private static void StartProcess (string fileName)
         {
-            var process = new Process
+            using (var process = new Process
             {
                 StartInfo =
                 {
@@ -69,10 +69,12 @@ namespace Velsatec.Application.Updater
                     FileName = fileName,
                     CreateNoWindow = true
                 }
-            };
-            process.Start();
-            // Each script must exit before the next step starts.
-            process.WaitForExit();
+            })
+            {
+                process.Start();
+                // Each script must exit before the next step starts.
+                process.WaitForExit();
+            }
         }
     }
 
