@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -35,13 +36,20 @@ namespace Tests
         [Fact]
         public void StopClosesTheLinkAndThePort()
         {
+            TestEnvironment.Install("EasiSign", "1.0");
+            TestEnvironment.Unpublish("EasiSign");
             using (var client = new TcpClient())
             {
                 client.Connect(IPAddress.Loopback, Server.Port);
+                client.GetStream().ReadTimeout = 10000;
+                var reader = new StreamReader(client.GetStream());
+                new StreamWriter(client.GetStream()) { AutoFlush = true }.WriteLine(
+                    JsonResolver.ToJsonString(new ComMessage { AppName = "EasiSign", MessageType = MessageType.VersionInfoRequest }));
+                Assert.NotNull(reader.ReadLine());
+
                 Call("OnStop");
 
-                client.GetStream().ReadTimeout = 10000;
-                Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
+                Assert.Null(reader.ReadLine());
                 Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, Server.Port));
             }
         }
