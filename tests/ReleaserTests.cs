@@ -16,7 +16,7 @@ namespace Tests
     {
         private static readonly string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
         private static readonly string Releaser = Path.GetFullPath(Path.Combine(BaseDirectory, "..", "..", "..", "..",
-            "002_LycheeReleaser", "bin", Path.GetFileName(Path.GetDirectoryName(BaseDirectory)), "net48", "LycheeReleaser.exe"));
+            "LycheeReleaser", "bin", Path.GetFileName(Path.GetDirectoryName(BaseDirectory)), "net48", "LycheeReleaser.exe"));
         private static readonly string Storage = Path.Combine(TestEnvironment.Root, "storage");
 
         static ReleaserTests()
