@@ -199,7 +199,7 @@ namespace Velsatec.Application.Service.Common
                 {
                     AppName = param.AppParam.AppName,
                     OriginVersionCode = _updateInfo.OriginVersionCode,
-                    TargetVersionCode = _updateInfo.TargtargetVersionCode,
+                    TargetVersionCode = _updateInfo.TargetVersionCode,
                     DownloadFileName = Path.GetFileName(_updateInfo.DownloadUrl),
                     IsPreparationCompleted = false,
                     UpdateDesc = _updateInfo.UpdateDesc,
@@ -471,7 +471,7 @@ namespace Velsatec.Application.Service.Common
                         {
                             AppName = _param.AppParam.AppName,
                             OriginVersionCode = _updateInfo.OriginVersionCode,
-                            TargetVersionCode = _updateInfo.TargtargetVersionCode,
+                            TargetVersionCode = _updateInfo.TargetVersionCode,
                             DownloadFileName = Path.GetFileName(_updateInfo.DownloadUrl),
                             IsPreparationCompleted = true,
                             UpdateDesc = _updateInfo.UpdateDesc,
@@ -488,7 +488,7 @@ namespace Velsatec.Application.Service.Common
                     else
                     {
                         //修改注册表
-                        ModifyRegistry(_param, (_updateInfo.TargtargetVersionCode));
+                        ModifyRegistry(_param, _updateInfo.TargetVersionCode);
                     }
 
                     OnUpdateComplete(new UpdateEventArgs(UpdateResult.DeltaSuccess));
@@ -499,7 +499,7 @@ namespace Velsatec.Application.Service.Common
                     {
                         AppName = _param.AppParam.AppName,
                         OriginVersionCode = _updateInfo.OriginVersionCode,
-                        TargetVersionCode = _updateInfo.TargtargetVersionCode,
+                        TargetVersionCode = _updateInfo.TargetVersionCode,
                         DownloadFileName = Path.GetFileName(_updateInfo.DownloadUrl),
                         IsPreparationCompleted = true,
                         UpdateDesc = _updateInfo.UpdateDesc,
@@ -700,7 +700,7 @@ namespace Velsatec.Application.Service.Common
         {
             InstallPath = param.AppParam.InstallPath;
             OriginPackagePath = param.AppParam.ExeFolderPath;
-            TargetPackagePath = Path.Combine(InstallPath, updateInfo.TargtargetVersionCode);
+            TargetPackagePath = Path.Combine(InstallPath, updateInfo.TargetVersionCode);
             UpdatePackagePath = Path.Combine(InstallPath, Path.GetFileName(updateInfo.DownloadUrl));
             UpdatePackageFolderPath =
                 Path.Combine(InstallPath, Path.GetFileNameWithoutExtension(updateInfo.DownloadUrl));

@@ -27,7 +27,7 @@ namespace Velsatec.Application.Service.Common
                 FileMd5 = updateJsonInfo.fileMd5,
                 FileSize = Convert.ToDouble(updateJsonInfo.fileSize),
                 OriginVersionCode = updateJsonInfo.originVersionCode,
-                TargtargetVersionCode = updateJsonInfo.targetVersionCode,
+                TargetVersionCode = updateJsonInfo.targetVersionCode,
                 IsSilentDownload = Convert.ToBoolean(updateJsonInfo.isSilentDownload)
 
             };

@@ -60,9 +60,9 @@ namespace Velsatec.Application.Service.Common
         public double FileSize { get; set; }
         public string OriginVersionCode { get; set; }
         /// <summary>
-        /// The name is kept as it stands; it carries the reply's targetVersionCode.
+        /// Carries the reply's targetVersionCode.
         /// </summary>
-        public string TargtargetVersionCode { get; set; }
+        public string TargetVersionCode { get; set; }
         public Boolean IsSilentDownload { get; set; }     
 
     }
