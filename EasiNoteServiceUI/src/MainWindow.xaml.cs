@@ -59,29 +59,29 @@ namespace EasiNote.Service.UI
             _tcpClient = new Velsatec.Application.Service.Common.Client();
             _tcpClient.ConnectServer();
             _tcpClient.Start();
-            _tcpClient.MessageReceived += PipeServer_MessageReceived;
-            var machine = new ComMessage
+            _tcpClient.MessageReceived += _tcpClient_MessageReceived;
+            var message = new ComMessage
             {
                 AppName = SupportSoftware.VelsatecService,
                 MessageType = MessageType.SoftwareUpdate,
             };
 
-            _tcpClient?.SendMessage(JsonResolver.ToJsonString(machine));
+            _tcpClient?.SendMessage(JsonResolver.ToJsonString(message));
         }
 
-        private void PipeServer_MessageReceived(string msg)
+        private void _tcpClient_MessageReceived(string msg)
         {
             {
                 try
                 {
-                    var machine = JsonResolver.ToObject<ComMessage>(msg);
+                    var message = JsonResolver.ToObject<ComMessage>(msg);
                     // Only progress for "Lychee" is shown, and messages for any other application
                     // are dropped.
-                    if (machine.AppName != "Lychee")
+                    if (message.AppName != "Lychee")
                     {
                         return;
                     }
-                    if (machine.EventArgs.Result == UpdateResult.ProcedureProgress)
+                    if (message.EventArgs.Result == UpdateResult.ProcedureProgress)
                     {
                         // Controls may only be changed on the UI thread, so both updates are
                         // queued through the dispatcher.
@@ -89,11 +89,11 @@ namespace EasiNote.Service.UI
                         {
                             // Progress is scaled to the bar's 0–100 range. For example, 0.42
                             // becomes 42.
-                            MyProgressBar.Value = machine.EventArgs.Progress * 100;
+                            MyProgressBar.Value = message.EventArgs.Progress * 100;
                         }));
                         System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            MyTextBlock.Text = (machine.EventArgs.Progress * 100).ToString();
+                            MyTextBlock.Text = (message.EventArgs.Progress * 100).ToString();
                         }));
 
 
@@ -114,14 +114,14 @@ namespace EasiNote.Service.UI
             _tcpClient = new Velsatec.Application.Service.Common.Client();
             _tcpClient.ConnectServer();
             _tcpClient.Start();
-            _tcpClient.MessageReceived += PipeServer_MessageReceived;
-            var machine = new ComMessage
+            _tcpClient.MessageReceived += _tcpClient_MessageReceived;
+            var message = new ComMessage
             {
                 AppName = SupportSoftware.VelsatecService,
                 MessageType = MessageType.SoftwareUpdate,
             };
 
-            _tcpClient?.SendMessage(JsonResolver.ToJsonString(machine));
+            _tcpClient?.SendMessage(JsonResolver.ToJsonString(message));
         }
     }
 }
