@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 
 namespace Lychee.Releaser
@@ -189,7 +188,7 @@ namespace Lychee.Releaser
         private static string Post(string url, string codeStr)
         {
             var data = new UTF8Encoding().GetBytes(codeStr);
-            var request = (HttpWebRequest)System.Net.WebRequest.Create(url);
+            var request = System.Net.WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded;charset=utf-8";
             request.ContentLength = data.Length;
@@ -215,7 +214,7 @@ namespace Lychee.Releaser
             StreamReader rs = null;
             try
             {
-                var response = (HttpWebResponse)request.GetResponse();
+                var response = request.GetResponse();
                 responseStream = response.GetResponseStream();
                 if (responseStream == null)
                 {

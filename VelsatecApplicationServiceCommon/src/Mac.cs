@@ -9,9 +9,8 @@ namespace Velsatec.Application.Service.Common
             string macAddress = null;
             var managerClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
             var mc = managerClass.GetInstances();
-            foreach (var o in mc)
+            foreach (var mo in mc)
             {
-                var mo = (ManagementObject)o;
                 if ((bool)mo["IPEnabled"])
                 {
                     macAddress = mo["MacAddress"].ToString().ToUpper();
