@@ -20,7 +20,7 @@ namespace Velsatec.Application.Service
 
             _tcpServer = new Server();
 
-            _tcpServer.MessageReceived += _socketServer_MessageReceived;
+            _tcpServer.MessageReceived += _tcpServer_MessageReceived;
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace Velsatec.Application.Service
         /// SoftwareUpdate only, SupportSoftware.VelsatecService. Any other name, and every message
         /// type below VersionInfoRequest, gets no action and no reply.
         /// </summary>
-        private void _socketServer_MessageReceived(string mes)
+        private void _tcpServer_MessageReceived(string mes)
         {
             ComMessage message = JsonResolver.ToObject<ComMessage>(mes);
 

@@ -300,7 +300,7 @@ namespace Velsatec.Application.Service.Common
 
             //将读取的信息转换为UpdateFile信息
             return fileJsonInfos.Select(
-                testUpdateFileJsonInfo => testUpdateFileJsonInfo.ConverToUpdateFileInfo()).ToList();
+                fileJsonInfo => fileJsonInfo.ConverToUpdateFileInfo()).ToList();
         }
 
         /// <summary>
