@@ -10,8 +10,7 @@ namespace Velsatec.Application.Service.Common
         #region Properties
 
         /// <summary>
-        /// Only this property has no summary; no other line here reads it, so its meaning rests
-        /// with the callers.
+        /// 更新服务器地址，取自程序 App.config 的 ServerUri
         /// </summary>
         public string ServerUri { get; set; }
         /// <summary>
